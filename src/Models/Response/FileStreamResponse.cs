@@ -1,0 +1,7 @@
+namespace RALVAVEX.FileService.Models.Response
+{
+    public class FileStreamResponse
+    {
+        public byte[] FileBytes { get; set; }
+    }
+}
