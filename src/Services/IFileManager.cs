@@ -2,10 +2,7 @@ using RALVAVEX.FileService.HttpClient;
 using RALVAVEX.FileService.Models.Request;
 using RALVAVEX.FileService.Models.Response;
 using RALVAVEX.FileService.Proxy;
-using RALVAVEX.FileService.Utils.Enum;
-using RALVAVEX.FileService.Utils.Helper;
 using System.IO.Compression;
-using RALVAVEX.FileService.Models.Enum;
 
 namespace RALVAVEX.FileService.Services
 {
