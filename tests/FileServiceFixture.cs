@@ -1,0 +1,77 @@
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using RALVAVEX.Cache;
+using RALVAVEX.FileService.Models.Request;
+using RALVAVEX.FileService.Models.Response;
+using RALVAVEX.FileService.Services;
+using System.IO.Compression;
+using System.Text;
+
+namespace RALVAVEX.FileService.Tests
+{
+    /// <summary>
+    /// Joins the library as a caller does, with its object storage in a fresh temporary folder.
+    /// </summary>
+    public class FileServiceFixture : IDisposable
+    {
+        public const string ViewDomain = "http://files.test";
+
+        private readonly string _root = Directory.CreateTempSubdirectory().FullName;
+
+        public FileServiceFixture()
+        {
+            var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
+            {
+                ["FileService:Endpoint"] = _root,
+                ["FileService:BucketName"] = "public",
+                ["FileService:PrivateBucketName"] = "private",
+                ["FileService:ViewDomain"] = ViewDomain
+            }).Build();
+            var services = new ServiceCollection();
+            services.AddSingleton<ICacheManager, MemoryCacheManager>();
+            services.AddRALVAVEXFileService(configuration);
+            FileManager = services.BuildServiceProvider().GetRequiredService<IFileManager>();
+        }
+
+        public IFileManager FileManager { get; }
+
+        public static IFormFile FormFile(string fileName, byte[] content)
+        {
+            return new FormFile(new MemoryStream(content), 0, content.Length, "file", fileName);
+        }
+
+        public async Task<List<UploadFileResponse>> UploadZipAsync(bool isPrivate, params string[] fileNames)
+        {
+            using var zip = new MemoryStream();
+            using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
+            {
+                foreach (var fileName in fileNames)
+                {
+                    using var writer = new StreamWriter(archive.CreateEntry(fileName).Open());
+                    writer.Write("content of " + fileName);
+                }
+            }
+            var result = await FileManager.UploadZipFileAsync(new UploadFileRequest
+            {
+                File = FormFile("files.zip", zip.ToArray()),
+                IsPrivate = isPrivate,
+                SavePath = isPrivate ? "private_oss_file" : "upload"
+            });
+            Assert.True(result.Success, result.Msg);
+            return result.Data;
+        }
+
+        public async Task<string> DownloadTextAsync(string filePath)
+        {
+            var result = await FileManager.DownloadFileStreamAsync(new DownloadFileRequest { FilePath = filePath });
+            Assert.True(result.Success, result.Msg);
+            return Encoding.UTF8.GetString(result.Data.FileBytes);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(_root, true);
+        }
+    }
+}
