@@ -3,7 +3,8 @@ using System.IO.Compression;
 
 namespace RALVAVEX.FileService.Tests
 {
-    public class DownloadTests : IClassFixture<FileServiceFixture>
+    [Collection("FileService")]
+    public class DownloadTests
     {
         private readonly FileServiceFixture _fixture;
 

@@ -5,22 +5,32 @@ using RALVAVEX.Cache;
 using RALVAVEX.FileService.Models.Request;
 using RALVAVEX.FileService.Models.Response;
 using RALVAVEX.FileService.Services;
+using System.Diagnostics;
 using System.IO.Compression;
 using System.Text;
 
 namespace RALVAVEX.FileService.Tests
 {
+    [CollectionDefinition("FileService")]
+    public class FileServiceCollection : ICollectionFixture<FileServiceFixture>
+    {
+    }
+
     /// <summary>
-    /// Joins the library as a caller does, with its object storage in a fresh temporary folder.
+    /// Joins the library as a caller does, with its object storage in a fresh temporary folder and
+    /// the rule service stand-in started on its own loopback port.
     /// </summary>
     public class FileServiceFixture : IDisposable
     {
         public const string ViewDomain = "http://files.test";
+        private const string Gateway = "http://127.0.0.1:5081";
 
         private readonly string _root = Directory.CreateTempSubdirectory().FullName;
+        private readonly Process _ruleService = StartRuleService();
 
         public FileServiceFixture()
         {
+            Environment.SetEnvironmentVariable("RALVAVEX_GATEWAY", Gateway);
             var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
             {
                 ["FileService:Endpoint"] = _root,
@@ -69,8 +79,37 @@ namespace RALVAVEX.FileService.Tests
             return Encoding.UTF8.GetString(result.Data.FileBytes);
         }
 
+        private static Process StartRuleService()
+        {
+            var root = AppContext.BaseDirectory;
+            while (!Directory.Exists(Path.Combine(root, "stubs")))
+            {
+                root = Path.GetDirectoryName(root);
+            }
+            var start = new ProcessStartInfo("dotnet")
+            {
+                ArgumentList = { "run", "--project", Path.Combine(root, "stubs", "BaseData"), "--urls", Gateway },
+                Environment = { ["Logging__LogLevel__Default"] = "Warning" }
+            };
+            var process = Process.Start(start);
+            using var client = new System.Net.Http.HttpClient();
+            for (var tries = 1; ; tries++)
+            {
+                try
+                {
+                    client.GetAsync(Gateway).GetAwaiter().GetResult();
+                    return process;
+                }
+                catch (HttpRequestException) when (tries < 240 && !process.HasExited)
+                {
+                    Thread.Sleep(500);
+                }
+            }
+        }
+
         public void Dispose()
         {
+            _ruleService.Kill(true);
             Directory.Delete(_root, true);
         }
     }

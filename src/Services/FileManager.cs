@@ -28,18 +28,33 @@ namespace RALVAVEX.FileService.Services
         public async Task<ApiResultModel<UploadFileResponse>> UploadFileAsync(UploadFileRequest request)
         {
             var result=new ApiResultModel<UploadFileResponse>();
+            var ruleResult = await CheckRuleAsync(request);
+            if (!ruleResult.Success)
+            {
+                return result.ToFailResult(ruleResult.Msg);
+            }
             return await UploadSingleFileAsync(request, request.File);
         }
 
         public async Task<ApiResultModel<UploadFileResponse>> UploadFileAsync(UploadLocalFileRequest request)
         {
             var result=new ApiResultModel<UploadFileResponse>();
+            var ruleResult = await CheckRuleAsync(request);
+            if (!ruleResult.Success)
+            {
+                return result.ToFailResult(ruleResult.Msg);
+            }
             return await UploadLocalFileAsync(request, request.FilePath);
         }
 
         public async Task<ApiResultModel<UploadFileResponse>> UploadBase64FileAsync(UploadBase64FileRequest request)
         {
             var result=new ApiResultModel<UploadFileResponse>();
+            var ruleResult = await CheckRuleAsync(request);
+            if (!ruleResult.Success)
+            {
+                return result.ToFailResult(ruleResult.Msg);
+            }
             try
             {
                 var firstFilePath = CreateFilePath(request, request.FileName, request.Bytes.Length);
