@@ -23,6 +23,22 @@ namespace RALVAVEX.FileService.Tests
             Assert.Equal("content of b.txt", await _fixture.DownloadTextAsync(files[1].ShortPath));
         }
 
+        [Theory]
+        [InlineData("photo.gif", 5, "规则不支持该文件类型")]
+        [InlineData("photo.png", 10241, "文件大小超过限制")]
+        public async Task UploadZipFileAsync_FailsOnTheRuleOfAnyEntry(string fileName, int length, string msg)
+        {
+            var result = await _fixture.FileManager.UploadZipFileAsync(new UploadFileRequest
+            {
+                RuleCode = "image",
+                File = FileServiceFixture.ZipFile(("a.png", new byte[5]), (fileName, new byte[length])),
+                SavePath = "image"
+            });
+
+            Assert.False(result.Success);
+            Assert.Equal(msg, result.Msg);
+        }
+
         [Fact]
         public async Task DownloadFileStreamAsync_TakesShortPathFullUrlAndPrivatePath()
         {

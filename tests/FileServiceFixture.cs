@@ -51,20 +51,26 @@ namespace RALVAVEX.FileService.Tests
             return new FormFile(new MemoryStream(content), 0, content.Length, "file", fileName);
         }
 
-        public async Task<List<UploadFileResponse>> UploadZipAsync(bool isPrivate, params string[] fileNames)
+        public static IFormFile ZipFile(params (string FileName, byte[] Content)[] entries)
         {
             using var zip = new MemoryStream();
             using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
             {
-                foreach (var fileName in fileNames)
+                foreach (var (fileName, content) in entries)
                 {
-                    using var writer = new StreamWriter(archive.CreateEntry(fileName).Open());
-                    writer.Write("content of " + fileName);
+                    using var stream = archive.CreateEntry(fileName).Open();
+                    stream.Write(content);
                 }
             }
+            return FormFile("files.zip", zip.ToArray());
+        }
+
+        public async Task<List<UploadFileResponse>> UploadZipAsync(bool isPrivate, params string[] fileNames)
+        {
             var result = await FileManager.UploadZipFileAsync(new UploadFileRequest
             {
-                File = FormFile("files.zip", zip.ToArray()),
+                RuleCode = "any",
+                File = ZipFile(fileNames.Select(c => (c, Encoding.UTF8.GetBytes("content of " + c))).ToArray()),
                 IsPrivate = isPrivate,
                 SavePath = isPrivate ? "private_oss_file" : "upload"
             });

@@ -80,9 +80,22 @@ namespace RALVAVEX.FileService.Services
         public async Task<ApiResultModel<List<UploadFileResponse>>> UploadZipFileAsync(UploadFileRequest request)
         {
             var result=new ApiResultModel<List<UploadFileResponse>>();
+            var ruleResult = await CheckCommonRuleAsync(request);
+            if (!ruleResult.Success)
+            {
+                return result.ToFailResult(ruleResult.Msg);
+            }
             var responseList=new List<UploadFileResponse>();
             using Stream zipStream = request.File.OpenReadStream();
             ZipArchive archive = new ZipArchive(zipStream, ZipArchiveMode.Read);
+            if (archive.Entries.Any(c => !string.IsNullOrWhiteSpace(c.Name) && !CheckExtension(ruleResult.Data, c.Name)))
+            {
+                return result.ToFailResult("规则不支持该文件类型");
+            }
+            if (archive.Entries.Any(c => c.Length > ruleResult.Data.MaxLength))
+            {
+                return result.ToFailResult("文件大小超过限制");
+            }
             
             foreach (var entry in archive.Entries)
             {
