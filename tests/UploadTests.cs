@@ -58,7 +58,7 @@ namespace RALVAVEX.FileService.Tests
         }
 
         [Fact]
-        public async Task UploadBase64FileAsync_UploadsTheBytes()
+        public async Task UploadBase64FileAsync_UploadsTheBytesThatTheRuleAllows()
         {
             var result = await _fixture.FileManager.UploadBase64FileAsync(new UploadBase64FileRequest
             {
@@ -67,9 +67,18 @@ namespace RALVAVEX.FileService.Tests
                 FileName = "photo.jpg",
                 SavePath = "image"
             });
+            var refused = await _fixture.FileManager.UploadBase64FileAsync(new UploadBase64FileRequest
+            {
+                RuleCode = "image",
+                Bytes = Photo,
+                FileName = "photo.gif",
+                SavePath = "image"
+            });
 
             Assert.True(result.Success, result.Msg);
             Assert.Equal("photo", await _fixture.DownloadTextAsync(result.Data.Path));
+            Assert.False(refused.Success);
+            Assert.Equal("规则不支持该文件类型", refused.Msg);
         }
 
         [Fact]
