@@ -1,6 +1,4 @@
 // Stand-in for the maker's shared library RALVAVEX.Utility, which can't be had here.
-using System.Collections.Specialized;
-using System.Web;
 
 namespace RALVAVEX.Utility
 {
@@ -16,14 +14,6 @@ namespace RALVAVEX.Utility
         public static RALVAVEXException ToRALVAVEXException(this Exception exception, string message)
         {
             return new RALVAVEXException(message, exception);
-        }
-    }
-
-    public static class UriExtensions
-    {
-        public static NameValueCollection ParseQueryString(Uri uri)
-        {
-            return HttpUtility.ParseQueryString(uri.Query);
         }
     }
 }
