@@ -44,35 +44,35 @@ namespace RALVAVEX.FileService.HttpClient
             var returnValue = new ApiResultModel<byte[]>();
             try
             {
-                var objeckKey =  url;
+                var objectKey =  url;
                 var style = "";
                 //转换成文件的objectKey
-                if (objeckKey.Contains("http:")|| objeckKey.Contains("https:"))
+                if (objectKey.Contains("http:")|| objectKey.Contains("https:"))
                 {
-                    if (!objeckKey.StartsWith(GetViewDomainHost()))
+                    if (!objectKey.StartsWith(GetViewDomainHost()))
                     {
                         throw new Exception("不是有效的OSS地址");
                     }
-                    var urlRequest =new Uri(objeckKey);
-                    if (!string.IsNullOrEmpty(urlRequest.LocalPath))
+                    var uri =new Uri(objectKey);
+                    if (!string.IsNullOrEmpty(uri.LocalPath))
                     {
-                        objeckKey = urlRequest.LocalPath.Substring(1);  //去除开头的/
+                        objectKey = uri.LocalPath.Substring(1);  //去除开头的/
                     }
 
-                    var queryParam = UriExtensions.ParseQueryString(urlRequest);
+                    var queryParam = UriExtensions.ParseQueryString(uri);
                     if (queryParam.Count>0 && queryParam.AllKeys.Contains("x-oss-process"))
                     {
                         style = queryParam["x-oss-process"];
                     }
                 }
                 var bucketName=GetBucketName(isPrivate);
-                if (!_ossClient.DoesObjectExist(bucketName, objeckKey))
+                if (!_ossClient.DoesObjectExist(bucketName, objectKey))
                 {
-                    returnValue.ToFailResult( $"下载{url}文件, 从AliyunOSS下载文件失败 文件不存在bucketName:{bucketName},path:{objeckKey} ",100);
+                    returnValue.ToFailResult( $"下载{url}文件, 从AliyunOSS下载文件失败 文件不存在bucketName:{bucketName},path:{objectKey} ",100);
                     return returnValue;
                 }
                 using (Stream stream = _ossClient.GetObject(new GetObjectRequest(
-                           bucketName, objeckKey,style)).Content)
+                           bucketName, objectKey,style)).Content)
                 {
                     byte[] data = new byte[1024];
                     using (MemoryStream memStream = new MemoryStream())

@@ -57,17 +57,17 @@ namespace RALVAVEX.FileService.Services
             }
             try
             {
-                var firstFilePath = CreateFilePath(request, request.FileName, request.Bytes.Length);
+                var uploadFilePath = CreateFilePath(request, request.FileName, request.Bytes.Length);
                 using var stream = new MemoryStream(request.Bytes);
-                var uploadResult = _fileClient.UploadFile(stream, firstFilePath.ShortPath,request.IsPrivate);
+                var uploadResult = _fileClient.UploadFile(stream, uploadFilePath.ShortPath,request.IsPrivate);
                 if (!uploadResult.Success)
                 {
                     return result.ToFailResult(uploadResult.Msg);
                 }
-                firstFilePath.Path = uploadResult.Data;
-                firstFilePath.LongPath = uploadResult.Data;
-                result.Data = firstFilePath;
-                await SendMqAsync(firstFilePath, null);
+                uploadFilePath.Path = uploadResult.Data;
+                uploadFilePath.LongPath = uploadResult.Data;
+                result.Data = uploadFilePath;
+                await SendMqAsync(uploadFilePath, null);
             }
             catch (Exception e)
             {
@@ -201,12 +201,12 @@ namespace RALVAVEX.FileService.Services
                 byte[] retFileBytes;
                 using (var ms = new MemoryStream())
                 {
-                    using (var zipStream = new System.IO.Compression.ZipArchive(ms,
+                    using (var zipArchive = new System.IO.Compression.ZipArchive(ms,
                                System.IO.Compression.ZipArchiveMode.Create, true))
                     {
                         foreach (var d in fileDic)
                         {
-                            using (var entryStream = zipStream
+                            using (var entryStream = zipArchive
                                        .CreateEntry(d.Key, System.IO.Compression.CompressionLevel.Fastest)
                                        .Open())
                             {
@@ -231,7 +231,7 @@ namespace RALVAVEX.FileService.Services
             }
         }
 
-        private async Task SendMqAsync(UploadFileResponse respnse,FileRulesResponse rule)
+        private async Task SendMqAsync(UploadFileResponse response,FileRulesResponse rule)
         {
             try
             {
@@ -287,17 +287,17 @@ namespace RALVAVEX.FileService.Services
         {
             var result=new ApiResultModel<UploadFileResponse>();
             using var stream = file.OpenReadStream();
-            var firstFilePath = CreateFilePath(request, file.FileName, file.Length);
-            var uploadResult = _fileClient.UploadFile(stream, firstFilePath.ShortPath, request.IsPrivate);
+            var uploadFilePath = CreateFilePath(request, file.FileName, file.Length);
+            var uploadResult = _fileClient.UploadFile(stream, uploadFilePath.ShortPath, request.IsPrivate);
             if (!uploadResult.Success)
             {
                 return result.ToFailResult(uploadResult.Msg);
             }
 
-            firstFilePath.Path = uploadResult.Data;
-            firstFilePath.LongPath = uploadResult.Data;
-            result.Data = firstFilePath;
-            await SendMqAsync(firstFilePath, null);
+            uploadFilePath.Path = uploadResult.Data;
+            uploadFilePath.LongPath = uploadResult.Data;
+            result.Data = uploadFilePath;
+            await SendMqAsync(uploadFilePath, null);
             return result;
         }
         
