@@ -78,7 +78,7 @@ namespace RALVAVEX.FileService.HttpClient
                     using (MemoryStream memStream = new MemoryStream())
                     {
                         int n = 0;
-                        while ((n = stream.Read(data, 0, 1024)) != 0)
+                        while ((n = stream.Read(data, 0, data.Length)) != 0)
                         {
                             memStream.Write(data, 0, n);
                         }
@@ -107,7 +107,7 @@ namespace RALVAVEX.FileService.HttpClient
                 {
                     objectName = objectName.Replace(GetViewDomainHost(), string.Empty).TrimStart('/');
                 }
-                var md5 = this._ossClient.GetObjectMetadata(GetBucketName(true), objectName).ETag;
+                _ossClient.GetObjectMetadata(GetBucketName(true), objectName);
                 var generateRequest = new GeneratePresignedUriRequest(_option.PrivateBucketName, objectName,
                     SignHttpMethod.Get);
                 generateRequest.Expiration = DateTime.Now.AddMilliseconds((timeSpan ?? TimeSpan.FromMinutes(10))

@@ -201,13 +201,13 @@ namespace RALVAVEX.FileService.Services
                 byte[] retFileBytes;
                 using (var ms = new MemoryStream())
                 {
-                    using (var zipArchive = new System.IO.Compression.ZipArchive(ms,
-                               System.IO.Compression.ZipArchiveMode.Create, true))
+                    using (var zipArchive = new ZipArchive(ms,
+                               ZipArchiveMode.Create, true))
                     {
                         foreach (var d in fileDic)
                         {
                             using (var entryStream = zipArchive
-                                       .CreateEntry(d.Key, System.IO.Compression.CompressionLevel.Fastest)
+                                       .CreateEntry(d.Key, CompressionLevel.Fastest)
                                        .Open())
                             {
                                 entryStream.Write(d.Value, 0, d.Value.Length);
@@ -261,7 +261,6 @@ namespace RALVAVEX.FileService.Services
                 FileSize=fileLength,
                 FileName = customFileName
             };
-            var fileSavePath = "";
             var paths = new List<string>
             {
                 request.SavePath
@@ -277,7 +276,7 @@ namespace RALVAVEX.FileService.Services
             }
 
             paths.Add(response.FileName);
-            fileSavePath = Path.Combine(paths.ToArray());
+            var fileSavePath = Path.Combine(paths.ToArray());
             fileSavePath = fileSavePath.Replace("\\", "/");
             response.ShortPath = fileSavePath;
             return response;
@@ -329,7 +328,7 @@ namespace RALVAVEX.FileService.Services
             var result=new ApiResultModel<FileRulesResponse>();
             if (string.IsNullOrWhiteSpace(request.RuleCode))
             {
-                return result.ToFailResult(("ruleCode 不能为空"));
+                return result.ToFailResult("ruleCode 不能为空");
             }
             
             var rule = await  _fileRuleProxy.GetFileRuleAsync(request.RuleCode);
